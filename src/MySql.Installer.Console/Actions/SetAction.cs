@@ -89,10 +89,10 @@ namespace MySql.Installer.Console.Actions
       _connectionValidationUrls = new ActionOption("connection-validation-urls", null, true, null);
       _offlineMode = new ActionOption("offline-mode", null, true, "true,false");
       _proxyMode = new ActionOption("proxy-mode", null, true, "automatic,none,manual");
-      _proxyPassword = new ActionOption("proxy-password", null, false, null);
+      _proxyPassword = new ActionOption("proxy-password", null, true, null);
       _proxyPort = new ActionOption("proxy-port", null, true, null);
       _proxyServer = new ActionOption("proxy-server", null, true, null);
-      _proxyUserName = new ActionOption("proxy-username", null, false, null);
+      _proxyUserName = new ActionOption("proxy-username", null, true, null);
       _resetDefaults = new ActionOption("reset-defaults", null, false, null);
       _saveInstallerOptions = false;// Flag indicating any options were modified
       _connectionValidationMode = GetConnectionValidationMode();

@@ -52,7 +52,7 @@ namespace MySql.Installer.Console.Actions
     /// <param name="aliases">Redefined key</param>
     /// <param name="requiresValue">id does it needs a value</param>
     /// <param name="possibleValues">which is it possible values for the <see cref="Value"/> option</param>
-    public ActionOption(string key, string[] aliases, bool requiresValue, string possibleValues = null)
+    public ActionOption(string key, string[] aliases = null, bool requiresValue = false, string possibleValues = null)
     {
       if (string.IsNullOrEmpty(key))
         throw new ArgumentNullException(key);
