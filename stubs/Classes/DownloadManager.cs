@@ -10,6 +10,7 @@ using System.Threading.Tasks;
 using MySql.Installer.Core.Common;
 using MySql.Installer.Core.Enums;
 using MySql.Installer.Core.Interfaces;
+using MySql.Utility.Classes.Logging;
 
 namespace MySql.Installer.Core.Classes
 {
@@ -84,6 +85,7 @@ namespace MySql.Installer.Core.Classes
         }
         catch (InstallerException exception)
         {
+          Logger.LogException(exception, includeStackTrace: false);
           error = exception;
         }
 

@@ -100,7 +100,7 @@ namespace MySql.Installer.Console.Actions
         return;
       }
       
-      System.Console.WriteLine(awsu.Failed ? Properties.Resources.UpdateActionRemoteHostConnectionFailed + " " + Properties.Resources.UpdateActionRemoteHostConnectionFailed : Properties.Resources.UpdateActionRemoteHostConnected);
+      System.Console.WriteLine(awsu.Failed ? Properties.Resources.UpdateActionRemoteHostConnectionFailed + " " + awsu.Message : Properties.Resources.UpdateActionRemoteHostConnected);
     }
   }
 }
