@@ -55,6 +55,7 @@ namespace MySql.Installer.Plugins.Server
         : string.IsNullOrEmpty(user.Password) ? $"The user {user.Username} needs a password." : null;
       if (message != null)
         return false;
+      _newUsers.RemoveAll(u => u.Username == user.Username && u.Host == user.Host);
       _newUsers.Add(user);
       return true;
     }
