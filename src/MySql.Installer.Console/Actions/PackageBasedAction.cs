@@ -379,7 +379,8 @@ namespace MySql.Installer.Console.Actions
       }
       else
       {
-        CheckFeatures(package);
+        if (CanSpecifyFeatures)
+          CheckFeatures(package);
         System.Console.WriteLine(Resources.PackageActionIndentedDoneText);
       }
     }

@@ -17,6 +17,7 @@ namespace MySql.Installer.Console.Actions
       Keywords = new[] { "--upgrade", "upgrade" };
       CommandHelp = "Upgrade   - Upgrades one or more of your installed programs.";
       AddMosOptions();
+      CanSpecifyFeatures = false;
       Action = "Upgrade";
       HelpMessage = MySql.Installer.Console.Properties.Resources.Upgrade_Help;
     }
