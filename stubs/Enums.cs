@@ -7,7 +7,7 @@ namespace MySql.Installer.Core.Enums
 
   public enum PackageAction { Install, Modify, Remove, Upgrade }
 
-  public enum PackageStatus { Queued, Working, Done, Failed }
+  public enum PackageStatus { Working, Done, Failed }
 
   public enum ProxyMode { None, Automatic, Manual }
 

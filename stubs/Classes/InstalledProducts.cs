@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text.Json;
-using System.Text.Json.Serialization;
 using MySql.Installer.Core.Enums;
 using MySql.Installer.Core.Package;
 
@@ -31,7 +30,6 @@ namespace MySql.Installer.Core.Classes
   /// <summary>The installed-products file.</summary>
   public static class InstalledProducts
   {
-    private static readonly JsonSerializerOptions _jsonOptions = new JsonSerializerOptions { WriteIndented = true, Converters = { new JsonStringEnumConverter() } };
     private static List<InstalledProduct> _records;
 
     private static string FilePath => Path.Combine(InstallerConfiguration.HomeDirectory, "installed-products.json");
@@ -42,7 +40,7 @@ namespace MySql.Installer.Core.Classes
       {
         if (_records == null)
           _records = File.Exists(FilePath)
-            ? JsonSerializer.Deserialize<List<InstalledProduct>>(File.ReadAllText(FilePath), _jsonOptions)
+            ? JsonSerializer.Deserialize<List<InstalledProduct>>(File.ReadAllText(FilePath), InstallerConfiguration.JsonOptions)
             : new List<InstalledProduct>();
         return _records;
       }
@@ -62,13 +60,13 @@ namespace MySql.Installer.Core.Classes
     public static void Save()
     {
       Directory.CreateDirectory(InstallerConfiguration.HomeDirectory);
-      File.WriteAllText(FilePath, JsonSerializer.Serialize(Records, _jsonOptions));
+      File.WriteAllText(FilePath, JsonSerializer.Serialize(Records, InstallerConfiguration.JsonOptions));
     }
 
     /// <summary>A deep copy of recorded features, so that proposed changes stay apart from the record.</summary>
     public static List<PackageFeature> CopyFeatures(List<PackageFeature> features)
     {
-      return JsonSerializer.Deserialize<List<PackageFeature>>(JsonSerializer.Serialize(features, _jsonOptions), _jsonOptions);
+      return JsonSerializer.Deserialize<List<PackageFeature>>(JsonSerializer.Serialize(features, InstallerConfiguration.JsonOptions), InstallerConfiguration.JsonOptions);
     }
   }
 }

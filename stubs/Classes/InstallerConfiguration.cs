@@ -13,6 +13,9 @@ namespace MySql.Installer.Core.Classes
 {
   public class InstallerConfiguration
   {
+    /// <summary>How the settings and installed-products files are written.</summary>
+    internal static readonly JsonSerializerOptions JsonOptions = new JsonSerializerOptions { WriteIndented = true, Converters = { new JsonStringEnumConverter() } };
+
     public static InstallerConfiguration Instance { get; } = new InstallerConfiguration();
 
     public static LicenseType License { get; set; }
@@ -68,8 +71,6 @@ namespace MySql.Installer.Core.Classes
   /// <summary>The installer's options, kept in the settings file.</summary>
   public class InstallerSettings
   {
-    private static readonly JsonSerializerOptions _jsonOptions = new JsonSerializerOptions { WriteIndented = true, Converters = { new JsonStringEnumConverter() } };
-
     public bool OfflineMode { get; set; }
 
     public int DaysToCheckForCatalogUpdates { get; set; } = 1;
@@ -106,7 +107,7 @@ namespace MySql.Installer.Core.Classes
     public static InstallerSettings Read()
     {
       var settings = File.Exists(InstallerConfiguration.SettingsFile)
-        ? JsonSerializer.Deserialize<InstallerSettings>(File.ReadAllText(InstallerConfiguration.SettingsFile), _jsonOptions)
+        ? JsonSerializer.Deserialize<InstallerSettings>(File.ReadAllText(InstallerConfiguration.SettingsFile), InstallerConfiguration.JsonOptions)
         : new InstallerSettings();
       settings.InternetConnectionValidationUrls ??= settings.InternetConnectionDefaultValidationUrls;
       return settings;
@@ -119,7 +120,7 @@ namespace MySql.Installer.Core.Classes
       if (urls != null && urls.SequenceEqual(InternetConnectionDefaultValidationUrls))
         InternetConnectionValidationUrls = null;
       Directory.CreateDirectory(InstallerConfiguration.HomeDirectory);
-      File.WriteAllText(InstallerConfiguration.SettingsFile, JsonSerializer.Serialize(this, _jsonOptions));
+      File.WriteAllText(InstallerConfiguration.SettingsFile, JsonSerializer.Serialize(this, InstallerConfiguration.JsonOptions));
       InternetConnectionValidationUrls = urls;
     }
   }

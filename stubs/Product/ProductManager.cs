@@ -57,11 +57,7 @@ namespace MySql.Installer.Core.Product
 
       ActionStart?.Invoke("Loading the product catalog");
       var root = XDocument.Load(InstallerConfiguration.ManifestFile).Root;
-      ProductCategories = root.Elements("Category").Select(c => new ProductCategory
-      {
-        Name = (string)c.Attribute("name"),
-        Products = c.Elements("Product").Select(ReadProduct).ToList()
-      }).ToList();
+      ProductCategories = root.Elements("Category").Select(c => new ProductCategory { Products = c.Elements("Product").Select(ReadProduct).ToList() }).ToList();
       Manifest = new Manifest();
       foreach (var package in ProductCategories.SelectMany(c => c.Products).SelectMany(p => p.Series).SelectMany(s => s.Packages))
         Manifest.ByPackageCode[package.Id] = package;
@@ -91,7 +87,6 @@ namespace MySql.Installer.Core.Product
       };
       product.Series = element.Elements("Series").Select(s => new ProductSeries
       {
-        Version = (string)s.Attribute("version"),
         Packages = s.Elements("Package").Select(p => new Package.Package
         {
           Id = (string)p.Attribute("id"),
@@ -118,7 +113,6 @@ namespace MySql.Installer.Core.Product
 
   public class ProductCategory
   {
-    public string Name { get; set; }
     public List<Product> Products { get; set; }
   }
 
@@ -132,7 +126,6 @@ namespace MySql.Installer.Core.Product
 
   public class ProductSeries
   {
-    public string Version { get; set; }
     public List<Package.Package> Packages { get; set; }
   }
 
