@@ -9,17 +9,10 @@ namespace MySql.Installer.Console.Tests
       _server = server;
     }
 
-    private InstallerHome HomeWith(params string[] products)
-    {
-      var home = new InstallerHome { CatalogUrl = _server.Url };
-      home.Run(null, new[] { "community", "install" }.Concat(products).Append("--silent").ToArray());
-      return home;
-    }
-
     [Fact]
     public void ConfigureWritesTheServersSettingsOnce()
     {
-      using var home = HomeWith("server;8.0.30");
+      using var home = _server.HomeWith("server;8.0.30");
       var (code, output) = home.Run(null, "community", "configure", "server:port=3307;server_id=2", "--silent");
       Assert.Equal(0, code);
       Assert.Contains("Writing the configuration file", output);
@@ -45,7 +38,7 @@ namespace MySql.Installer.Console.Tests
     [Fact]
     public void AUserBlockAddsTheUserWithoutItsPassword()
     {
-      using var home = HomeWith("server;8.0.30");
+      using var home = _server.HomeWith("server;8.0.30");
       Assert.Contains("MySQL Server 8.0.30 - The user bob needs a password.", home.Run(null, "community", "configure", "server:port=3308:type=user;username=bob", "--silent").Output);
       Assert.False(Directory.Exists(home.File("Data")));
 
@@ -57,7 +50,7 @@ namespace MySql.Installer.Console.Tests
     [Fact]
     public void ShowSettingsListsTheSettingsAndChangesNothing()
     {
-      using var home = HomeWith("server;8.0.30");
+      using var home = _server.HomeWith("server;8.0.30");
       var output = home.Run(null, "community", "configure", "--show-settings", "server").Output;
       Assert.Contains("port: The TCP port the server listens on. [Int32, default: 3306]", output);
       Assert.Contains("username: The user's name (required).", output);
@@ -72,7 +65,7 @@ namespace MySql.Installer.Console.Tests
     [Fact]
     public void ConfigureRefusesBadBlocksAndUnknownProducts()
     {
-      using var home = HomeWith("server;8.0.30", "workbench");
+      using var home = _server.HomeWith("server;8.0.30", "workbench");
       Assert.Contains("Unknown setting \"colour\"", home.Run(null, "community", "configure", "server:colour=blue", "--silent").Output);
       Assert.Contains("The value \"abc\" of port is not a valid Int32.", home.Run(null, "community", "configure", "server:port=abc", "--silent").Output);
       Assert.Contains("Multiple Configuration blocks", home.Run(null, "community", "configure", "server:port=3309:server_id=4", "--silent").Output);
@@ -89,7 +82,7 @@ namespace MySql.Installer.Console.Tests
     [Fact]
     public void RouterAsksForTheClusterAdminUnlessSilent()
     {
-      using var home = HomeWith("router");
+      using var home = _server.HomeWith("router");
       Assert.Contains("valid Cluster admin user", home.Run(null, "community", "configure", "router:port=6450", "--silent").Output);
       Assert.Contains("valid Cluster admin password", home.Run(null, "community", "configure", "router:port=6450;cluster_user=adm", "--silent").Output);
       Assert.False(Directory.Exists(home.File("Data")));

@@ -86,6 +86,15 @@ namespace MySql.Installer.Console.Tests
 
     public string Url { get; }
 
+    /// <summary>A home on this server with the given products installed, one install each.</summary>
+    public InstallerHome HomeWith(params string[] products)
+    {
+      var home = new InstallerHome { CatalogUrl = Url };
+      foreach (var product in products)
+        home.Run(null, "community", "install", product, "--silent");
+      return home;
+    }
+
     /// <summary>A URL on which nothing answers.</summary>
     public static string DownUrl
     {

@@ -9,18 +9,10 @@ namespace MySql.Installer.Console.Tests
       _server = server;
     }
 
-    private InstallerHome HomeWith(params string[] products)
-    {
-      var home = new InstallerHome { CatalogUrl = _server.Url };
-      foreach (var product in products)
-        home.Run(null, "community", "install", product, "--silent");
-      return home;
-    }
-
     [Fact]
     public void ModifyAddsAndRemovesFeatures()
     {
-      using var home = HomeWith("workbench:MAIN", "server;8.0.30");
+      using var home = _server.HomeWith("workbench:MAIN", "server;8.0.30");
       Assert.Contains("Modifying MySQL Workbench 8.0.31", home.Run(null, "community", "modify", "workbench:+SAMPLES", "--silent").Output);
       Assert.Contains("   [X] ---Samples\n", home.Run(null, "community", "modify", "workbench").Output);
 
@@ -35,7 +27,7 @@ namespace MySql.Installer.Console.Tests
     [Fact]
     public void ModifyRefusesChangesItCannotMake()
     {
-      using var home = HomeWith("server;8.0.30");
+      using var home = _server.HomeWith("server;8.0.30");
       var (code, output) = home.Run(null, "community", "modify", "server:DEVEL", "--silent");
       Assert.Equal(1, code);
       Assert.Contains("There is no Feature to DEVEL for this product", output);
@@ -49,7 +41,7 @@ namespace MySql.Installer.Console.Tests
     [Fact]
     public void RemoveUninstallsAProduct()
     {
-      using var home = HomeWith("workbench");
+      using var home = _server.HomeWith("workbench");
       Assert.Contains("Removing MySQL Workbench 8.0.31", home.Run(null, "community", "remove", "workbench", "--silent").Output);
       Assert.False(Directory.Exists(home.File("Program Files", "MySQL Workbench 8.0")));
       Assert.Contains("No MySQL products installed.", home.Run(null, "community", "status").Output);
@@ -59,7 +51,7 @@ namespace MySql.Installer.Console.Tests
     [Fact]
     public void RemovingAServerAsksWhetherItsDataGoesToo()
     {
-      using var home = HomeWith("server;8.0.30:*:port=3307");
+      using var home = _server.HomeWith("server;8.0.30:*:port=3307");
       var data = home.File("Data", "MySQL Server 8.0");
       Assert.Contains("Removing data directory of MySQL Server 8.0.30, Y/N (N)? ", home.Run("y\nn\n", "community", "remove", "server").Output);
       Assert.True(Directory.Exists(data));
@@ -76,7 +68,7 @@ namespace MySql.Installer.Console.Tests
     [Fact]
     public void RemoveAllTakesEveryProductOfTheLicence()
     {
-      using var home = HomeWith("server;8.0.30", "workbench");
+      using var home = _server.HomeWith("server;8.0.30", "workbench");
       var (code, output) = home.Run(null, "community", "remove", "*", "server", "--silent");
       Assert.Equal(2, code);
       Assert.Contains("Invalid number of arguments for remove command", output);
@@ -88,7 +80,7 @@ namespace MySql.Installer.Console.Tests
     [Fact]
     public void UpgradeReplacesTheServerAndKeepsItsFeaturesAndSettings()
     {
-      using var home = HomeWith("server;8.0.30:MAIN;DEVEL");
+      using var home = _server.HomeWith("server;8.0.30:MAIN;DEVEL");
       home.Run(null, "community", "configure", "server:port=3307", "--silent");
       var (code, output) = home.Run(null, "community", "upgrade", "server;8.0.30:8.0.31", "--silent");
       Assert.Equal(0, code);
@@ -105,7 +97,7 @@ namespace MySql.Installer.Console.Tests
     [Fact]
     public void UpgradeSaysWhenThereIsNothingToUpgradeTo()
     {
-      using var home = HomeWith("server;8.0.30", "workbench");
+      using var home = _server.HomeWith("server;8.0.30", "workbench");
       var (code, output) = home.Run(null, "community", "upgrade", "server", "--silent");
       Assert.Equal(1, code);
       Assert.Contains("Found no valid target version to upgrade MySQL Server 8.0.30 to.", output);
