@@ -80,14 +80,7 @@ namespace MySql.Installer.Core.Classes
 
     /// <summary>The product download server's base URL (MYSQL_INSTALLER_CATALOG_URL), none when it is unset.</summary>
     [JsonIgnore]
-    public string[] InternetConnectionDefaultValidationUrls
-    {
-      get
-      {
-        var url = Environment.GetEnvironmentVariable("MYSQL_INSTALLER_CATALOG_URL");
-        return string.IsNullOrEmpty(url) ? new string[0] : new[] { url };
-      }
-    }
+    public string[] InternetConnectionDefaultValidationUrls => DownloadManager.BaseUrl == null ? new string[0] : new[] { DownloadManager.BaseUrl };
 
     public ProxyMode ProxyMode { get; set; } = ProxyMode.Automatic;
 
