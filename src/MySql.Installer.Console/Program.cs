@@ -41,7 +41,7 @@ namespace MySql.Installer.Console
       System.Console.WriteLine();
 
       var needApplyConfig = (!commandLineArgs.Contains("--update", StringComparer.OrdinalIgnoreCase) && !commandLineArgs.Contains("update", StringComparer.OrdinalIgnoreCase)) || File.Exists(InstallerConfiguration.TempManifest);
-      bool silentMode = commandLineArgs.Contains("--silent", StringComparer.OrdinalIgnoreCase) && !commandLineArgs.Contains("silent", StringComparer.OrdinalIgnoreCase);
+      bool silentMode = commandLineArgs.Contains("--silent", StringComparer.OrdinalIgnoreCase) || commandLineArgs.Contains("-silent", StringComparer.OrdinalIgnoreCase);
       var result = LoadConfigAndProducts(needApplyConfig, silentMode);
       if (result != ResultCode.Success)
       {

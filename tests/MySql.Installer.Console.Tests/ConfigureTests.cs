@@ -60,6 +60,8 @@ namespace MySql.Installer.Console.Tests
       output = clean.Run(null, "community", "install", "--show-settings", "server;8.0.31").Output;
       Assert.Contains("MySQL Server 8.0.31\nConfiguration Settings for products\n  port:", output);
       Assert.DoesNotContain("Installing", output);
+      output = clean.Run(null, "community", "install", "--setup-type=developer", "--show-settings").Output;
+      Assert.Contains("MySQL Router 8.0.31\nConfiguration Settings for products\n  port:", output);
     }
 
     [Fact]

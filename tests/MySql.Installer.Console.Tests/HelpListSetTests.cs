@@ -30,6 +30,7 @@ namespace MySql.Installer.Console.Tests
       Assert.Contains("Search results for pattern server: 2", output);
       Assert.Contains("MySQL Server 5.7.40 License=Community Architecture=X64", output);
       Assert.DoesNotContain("License=Commercial", output);
+      Assert.Equal(0, home.Run("n\nserver\n", "community", "list").ExitCode);
 
       Assert.Contains("MySQL Installer found 11 products.", home.Run(null, "community", "list", "--all", "--silent").Output);
 
@@ -53,7 +54,7 @@ namespace MySql.Installer.Console.Tests
       using var home = new InstallerHome();
       var output = home.Run(null, "community", "set", "--silent", "--offline-mode=true", "--catalog-update-days=3",
         "--connection-validation=manual", "--connection-validation-urls=\"http://127.0.0.1:8080/,nope,http://127.0.0.1:8081/\"",
-        "--proxy-mode=manual", "--proxy-server=proxy.test", "--proxy-port=3128", "--proxy-username=ann", "--proxy-password=pw").Output;
+        "--proxy-mode=manual", "--proxy-server=proxy.test", "--proxy-port=3128", "--proxy-username=ann", "--proxy-password=p=w").Output;
       Assert.Contains("-- Skipping \"nope\" it is not a valid catalog URL.", output);
       Assert.Contains("Console options updated", output);
 
@@ -64,6 +65,7 @@ namespace MySql.Installer.Console.Tests
       Assert.Contains("\"http://127.0.0.1:8081/\"", settings);
       Assert.Contains("\"ProxyPort\": 3128", settings);
       Assert.Contains("\"ProxyUserName\": \"ann\"", settings);
+      Assert.Contains("\"ProxyPassword\": \"p=w\"", settings);
 
       output = home.Run(null, "community", "set", "--reset-defaults", "--silent").Output;
       Assert.Contains("Console options restored to default value.", output);

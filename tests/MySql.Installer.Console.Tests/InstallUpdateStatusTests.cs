@@ -18,7 +18,7 @@ namespace MySql.Installer.Console.Tests
       var (code, output) = home.Run(null, "community", "install", "server;8.0.30", "--silent");
       Assert.Equal(0, code);
       Assert.Contains("Downloading MySQL Server 8.0.30", output);
-      Assert.Matches(@"Installing MySQL Server 8\.0\.30\.+Done", output);
+      Assert.Matches(@"Installing MySQL Server 8\.0\.30\.+\nDone", output);
       Assert.True(File.Exists(home.File("Product Cache", "mysql-server-8.0.30-winx64.xml")));
       Assert.True(File.Exists(home.File("Program Files", "MySQL Server 8.0", "mysql-server-8.0.30-winx64.xml")));
       var log = Regex.Match(output, "Log saved to (.*)").Groups[1].Value.Trim();
@@ -53,7 +53,7 @@ namespace MySql.Installer.Console.Tests
       Assert.Contains("No matching features NOPE for MySQL Workbench 8.0.31", home.Run(null, "community", "install", "workbench:MAIN;NOPE", "--silent").Output);
       Assert.False(File.Exists(home.File("installed-products.json")));
 
-      home.Run(null, "community", "install", "workbench:MAIN", "--silent");
+      home.Run(null, "community", "install", "workbench:MAIN;", "--silent");
       var installed = File.ReadAllText(home.File("installed-products.json"));
       Assert.Matches("\"Name\": \"MAIN\",[^}]*\"Installed\": true", installed);
       Assert.Matches("\"Name\": \"SAMPLES\",[^}]*\"Installed\": false", installed);
@@ -67,7 +67,7 @@ namespace MySql.Installer.Console.Tests
 
       var output = home.Run(null, "community", "install", "--setup-type=developer", "--only-ga-products", "--silent").Output;
       foreach (var product in new[] { "MySQL Server 8.0.31", "MySQL Workbench 8.0.31", "MySQL Shell 8.0.31", "MySQL Router 8.0.31", "Connector/ODBC 8.0.31" })
-        Assert.Matches($"Installing {product}\\.+Done", output);
+        Assert.Matches($"Installing {product}\\.+\nDone", output);
       Assert.DoesNotContain("8.1.0", output);
       Assert.DoesNotContain("Samples and Examples", output);
 
@@ -88,7 +88,7 @@ namespace MySql.Installer.Console.Tests
       home.Run(null, "community", "install", "server;8.0.30", "--silent");
       var output = home.Run(null, "community", "install", "server;8.0.31", "--silent").Output;
       Assert.Contains("Product MySQL Server 8.0.30 is already installed in your system", output);
-      Assert.Matches(@"Installing Samples and Examples 8\.0\.31\.+Done", home.Run(null, "community", "install", "examples", "--silent").Output);
+      Assert.Matches(@"Installing Samples and Examples 8\.0\.31\.+\nDone", home.Run(null, "community", "install", "examples", "--silent").Output);
     }
 
     [Fact]
@@ -98,7 +98,7 @@ namespace MySql.Installer.Console.Tests
       home.Run(null, "community", "install", "server;8.0.30", "--silent");
       var output = home.Run(null, "community", "install", "server;5.7", "--silent").Output;
       Assert.Contains("Warning: MySQL Server 5.7.40 is of another series than MySQL Server 8.0.30.", output);
-      Assert.Matches(@"Installing MySQL Server 5\.7\.40\.+Done", output);
+      Assert.Matches(@"Installing MySQL Server 5\.7\.40\.+\nDone", output);
     }
 
     [Fact]
@@ -108,7 +108,7 @@ namespace MySql.Installer.Console.Tests
       home.Run(null, "community", "set", "--offline-mode=true");
       var output = home.Run(null, "community", "install", "server;8.0.30", "--silent").Output;
       Assert.Contains("Offline mode is on: nothing is downloaded.", output);
-      Assert.Matches(@"Installing MySQL Server 8\.0\.30\.+Failed", output);
+      Assert.Matches(@"Installing MySQL Server 8\.0\.30\.+\nFailed", output);
       Assert.False(Directory.Exists(home.File("Product Cache")));
       Assert.Contains("No MySQL products installed.", home.Run(null, "community", "status").Output);
     }
@@ -123,7 +123,7 @@ namespace MySql.Installer.Console.Tests
       Assert.DoesNotContain("Installing", output);
 
       home.Cache("mysql-commercial-server-8.0.30-winx64.xml");
-      Assert.Matches(@"Installing MySQL Server 8\.0\.30\.+Done", home.Run("y\n", "commercial", "install", "server;8.0.30").Output);
+      Assert.Matches(@"Installing MySQL Server 8\.0\.30\.+\nDone", home.Run("y\n", "commercial", "install", "server;8.0.30").Output);
       Assert.Contains("Your currently installed commercial packages include", home.Run(null, "commercial", "status").Output);
     }
 

@@ -85,7 +85,7 @@ namespace MySql.Installer.Console.Tests
       var (code, output) = home.Run(null, "community", "upgrade", "server;8.0.30:8.0.31", "--silent");
       Assert.Equal(0, code);
       Assert.Contains("Downloading MySQL Server 8.0.31", output);
-      Assert.Matches(@"Upgrading MySQL Server 8\.0\.31\.+Done", output);
+      Assert.Matches(@"Upgrading MySQL Server 8\.0\.31\.+\nDone", output);
       Assert.Contains("port=3307", File.ReadAllText(home.File("Data", "MySQL Server 8.0", "my.ini")));
 
       output = home.Run(null, "community", "status").Output;
@@ -108,7 +108,7 @@ namespace MySql.Installer.Console.Tests
       Assert.Contains("Found no products to upgrade MySQL Workbench 8.0.31 to.", home.Run(null, "community", "upgrade", "workbench:!", "--silent").Output);
 
       output = home.Run(null, "community", "upgrade", "*", "--silent").Output;
-      Assert.Matches(@"Upgrading MySQL Server 8\.0\.31\.+Done", output);
+      Assert.Matches(@"Upgrading MySQL Server 8\.0\.31\.+\nDone", output);
       Assert.Contains("Found no products to upgrade MySQL Workbench 8.0.31 to.", output);
     }
   }

@@ -153,7 +153,7 @@ namespace MySql.Installer.Console.Actions
       foreach (var option in Arguments.Where(arg => arg.StartsWith("-")))
       {
         optionsToRemove.Add(option);
-        var optionToSearch = option.Split('=');
+        var optionToSearch = option.Split(new[] { '=' }, 2);
         var key = optionToSearch[0].ToLower();
 
         var actionOption = FindOption(key);

@@ -71,16 +71,16 @@ namespace MySql.Installer.Console.Actions
       foreach (Core.Package.Package package in PackageList)
       {
         System.Console.WriteLine(package.NameWithVersion);
+        if (package.Controller == null)
+        {
+          package.Initialize();
+        }
+
         System.Console.WriteLine(Resources.ConfigureActionProductConfigSettingsMessage);
         System.Console.WriteLine(package.Controller.Settings.GenerateHelpString(null));
         System.Console.WriteLine(string.Empty);
         if (package.IsServer)
         {
-          if (package.Controller == null)
-          {
-            package.Initialize();
-          }
-
           System.Console.WriteLine(Resources.ConfigureActionUserConfigSettingsMessage);
           System.Console.WriteLine(package.Controller.Settings.GenerateHelpString(typeof(ServerUser)));
           System.Console.WriteLine(string.Empty);

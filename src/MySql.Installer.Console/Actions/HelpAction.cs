@@ -75,7 +75,7 @@ namespace MySql.Installer.Console.Actions
           return ResultCode.Success;
         }
 
-        BaseAction actionToFind = _actions.Find(delegate(BaseAction action) { return action.Keywords.Contains(_actionName.Value); });
+        BaseAction actionToFind = _actions.Find(delegate(BaseAction action) { return action.Keywords.Contains(_actionName.Value.ToLower()); });
         // in case the user provide an action name such as mysql-installer.exe -help -action xxxx
         if (actionToFind == null)
         {

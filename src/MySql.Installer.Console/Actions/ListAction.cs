@@ -137,6 +137,10 @@ namespace MySql.Installer.Console.Actions
                 System.Console.WriteLine(string.Format("{0} License={1} Architecture={2}", package.NameWithVersion, package.License, package.Architecture));
               }
             }
+            else
+            {
+              break;
+            }
           }
         }
         catch (Exception exc)

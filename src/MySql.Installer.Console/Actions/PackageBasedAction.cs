@@ -238,7 +238,7 @@ namespace MySql.Installer.Console.Actions
       if (string.IsNullOrEmpty(_features))
         return;
 
-      var featureArray = _features.Split(new char[] { ';' });
+      var featureArray = _features.Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
       foreach (string item in featureArray)
       {
         var o = item;
@@ -341,7 +341,7 @@ namespace MySql.Installer.Console.Actions
       if (args.Status != PackageStatus.Working || ProgressReported >= 100)
         return;
 
-      while (args.Progress - ProgressReported > 5)
+      while (args.Progress - ProgressReported >= 5)
       {
         System.Console.Write(".");
         ProgressReported += 5;
@@ -439,7 +439,7 @@ namespace MySql.Installer.Console.Actions
       if (ProgressReported >= 100)
         return;
 
-      while (progress - ProgressReported > 5)
+      while (progress - ProgressReported >= 5)
       {
         System.Console.Write(".");
         ProgressReported += 5;
@@ -546,7 +546,7 @@ namespace MySql.Installer.Console.Actions
             return package;
           default:
             System.Console.Write(Resources.PackageActionPerformPackageActionQuestion, Action, package.NameWithVersion, package.Architecture);
-            var ask = System.Console.ReadLine();
+            var ask = System.Console.ReadLine() ?? string.Empty;
             if (ask.Equals("y", StringComparison.InvariantCultureIgnoreCase))
             {
               if (!Action.Equals("Install", StringComparison.InvariantCultureIgnoreCase))

@@ -43,7 +43,7 @@ namespace MySql.Installer.Console.Actions
         return true;
 
       System.Console.Write(string.Format(Resources.RemoveActionRemoveDataDirectory, packageNameWithVersion));
-      return (System.Console.ReadLine().Equals("y", StringComparison.InvariantCultureIgnoreCase)) ? true : false;
+      return ((System.Console.ReadLine() ?? string.Empty).Equals("y", StringComparison.InvariantCultureIgnoreCase)) ? true : false;
     }
 
     protected override void PrePackageSelection()

@@ -299,7 +299,7 @@ namespace MySql.Installer.Console.Actions
         return false;
       }
       
-      var urls = _connectionValidationUrls.Value.Trim().ToLower();
+      var urls = _connectionValidationUrls.Value.Trim();
       if (!urls.StartsWith("\"") || !urls.EndsWith("\""))
       {
         System.Console.WriteLine(string.Format(Properties.Resources.SetActionUrlsNotEnclosedInDoubleQuotes, _connectionValidationUrls.Key));
