@@ -85,7 +85,7 @@ namespace WexInstallerConsole
                 if (applyConfigIfNeeded)
                     failed = !CheckForUpgrade(true, InstallerConfiguration.IsProductCacheEmpty);
 
-                if (!failed && !ProductManager.LoadProducts())
+                if (failed || !ProductManager.LoadProducts())
                     return ResultCode.Error;
 
                 InstallerConfiguration.Save();

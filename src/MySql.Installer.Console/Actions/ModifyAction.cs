@@ -94,7 +94,10 @@ namespace MySql.Installer.Console.Actions
 
       var toRemove = PackageList.Where(package => !package.HasFeatureChanges).ToList();
       foreach (var package in toRemove)
+      {
         PackageList.Remove(package);
+        PackageManager.EnablePackage(package, false);
+      }
 
       if (PackageList.Count > 0)
         return;

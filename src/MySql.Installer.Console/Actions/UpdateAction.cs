@@ -63,14 +63,18 @@ namespace MySql.Installer.Console.Actions
         System.Console.Write(sb.ToString());
       }
 
-      return ResultCode.Success;
+      return updater.Failed ? ResultCode.Error : ResultCode.Success;
     }
 
     private void UpdateDone(object sender, EventArgs e)
     {
-      System.Console.WriteLine(Properties.Resources.ProductCatalogUpdated);
-      System.Console.WriteLine(Properties.Resources.ProgramCatalogVersionNumber, InstallerConfiguration.GetManifestVersion(InstallerConfiguration.ManifestDirectory));
-      InstallerConfiguration.Save();
+      if (!(sender as ManifestUpdater).Failed)
+      {
+        System.Console.WriteLine(Properties.Resources.ProductCatalogUpdated);
+        System.Console.WriteLine(Properties.Resources.ProgramCatalogVersionNumber, InstallerConfiguration.GetManifestVersion(InstallerConfiguration.ManifestDirectory));
+        InstallerConfiguration.Save();
+      }
+
       _resetEvent.Set();
     }
 

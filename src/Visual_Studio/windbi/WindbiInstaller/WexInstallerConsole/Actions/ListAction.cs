@@ -21,7 +21,7 @@ namespace WexInstallerConsole.Actions
             {
                 Console.Write("Enter search pattern (quit to exit): ");
                 string response = Console.ReadLine();
-                if (response.Equals("quit", StringComparison.InvariantCultureIgnoreCase))
+                if (response == null || response.Equals("quit", StringComparison.InvariantCultureIgnoreCase))
                     break;
 
                 List<Package> packages = FindMatches(response);

@@ -40,6 +40,7 @@ namespace WexInstallerConsole.Actions
             foreach (Package p in noChangeList)
             {
                 PackageList.Remove(p);
+                PackageManager.EnablePackage(p, false);
             }
             if (PackageList.Count > 0)
                 return;

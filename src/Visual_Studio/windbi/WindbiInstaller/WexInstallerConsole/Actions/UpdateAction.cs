@@ -37,13 +37,14 @@ namespace WexInstallerConsole.Actions
                 Console.WriteLine("The following products have upgrades available");
                 Console.Write(sb.ToString());
             }
-            return ResultCode.Success;
+            return updater.Failed ? ResultCode.Error : ResultCode.Success;
         }
 
         void UpdateDone(object sender, EventArgs e)
         {
             Console.WriteLine("Update done");
-            InstallerConfiguration.Save();
+            if (!(sender as ManifestUpdater).Failed)
+                InstallerConfiguration.Save();
             ev.Set();
         }
 
