@@ -108,7 +108,7 @@ namespace MySql.Installer.Console
         }
 
         // Load the products into the ProductManager.
-        if (loadProducts && !ProductManager.LoadProducts())
+        if (!loadProducts || !ProductManager.LoadProducts())
           return ResultCode.Error;
 
         if (connectedToInternet)

@@ -57,6 +57,10 @@ namespace MySql.Installer.Console.Tests
       var installed = File.ReadAllText(home.File("installed-products.json"));
       Assert.Matches("\"Name\": \"MAIN\",[^}]*\"Installed\": true", installed);
       Assert.Matches("\"Name\": \"SAMPLES\",[^}]*\"Installed\": false", installed);
+
+      using var downloaded = new InstallerHome { CatalogUrl = _server.Url };
+      downloaded.Run(null, "community", "install", "workbench:MAIN", "server;8.0.30", "--silent");
+      Assert.Matches("\"Name\": \"SAMPLES\",[^}]*\"Installed\": false", File.ReadAllText(downloaded.File("installed-products.json")));
     }
 
     [Fact]
@@ -134,7 +138,8 @@ namespace MySql.Installer.Console.Tests
       home.Cache("mysql-server-8.0.30-winx64.xml");
       home.Run(null, "community", "install", "server;8.0.30", "--silent");
 
-      var output = home.Run(null, "community", "update", "--silent").Output;
+      var (code, output) = home.Run(null, "community", "update", "--silent");
+      Assert.Equal(2, code);
       Assert.Contains("Remote host connection failed.", output);
       Assert.Contains("1.0.0", File.ReadAllText(home.File("Manifest", "products.xml")));
 

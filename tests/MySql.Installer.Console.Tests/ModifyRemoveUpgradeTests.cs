@@ -13,10 +13,12 @@ namespace MySql.Installer.Console.Tests
     public void ModifyAddsAndRemovesFeatures()
     {
       using var home = _server.HomeWith("workbench:MAIN", "server;8.0.30");
-      Assert.Contains("Modifying MySQL Workbench 8.0.31", home.Run(null, "community", "modify", "workbench:+SAMPLES", "--silent").Output);
+      var output = home.Run(null, "community", "modify", "workbench:+SAMPLES", "server", "--silent").Output;
+      Assert.Contains("Modifying MySQL Workbench 8.0.31", output);
+      Assert.DoesNotContain("Modifying MySQL Server", output);
       Assert.Contains("   [X] ---Samples\n", home.Run(null, "community", "modify", "workbench").Output);
 
-      var output = home.Run("y\n", "community", "modify", "server;8.0.30:-DOCUMENTATION;+DEVEL").Output;
+      output = home.Run("y\n", "community", "modify", "server;8.0.30:-DOCUMENTATION;+DEVEL").Output;
       Assert.Contains("The following modifications will occur to the product(s)\nMySQL Server 8.0.30:\n   [X] ---MySQL Server(Required)\n", output);
       Assert.Contains("   [X] ---Documentation  **To Be Removed**", output);
       output = home.Run(null, "community", "modify", "server").Output;

@@ -30,6 +30,11 @@ namespace MySql.Installer.Console.Actions
 
     private string _features;
 
+    /// <summary>
+    /// The features given for each package, taken up again once the package is downloaded.
+    /// </summary>
+    private readonly Dictionary<Package, string> _packageFeatures = new Dictionary<Package, string>();
+
     protected PackageBasedAction()
     {
       _downloadManager = null;
@@ -380,7 +385,10 @@ namespace MySql.Installer.Console.Actions
       else
       {
         if (CanSpecifyFeatures)
+        {
+          _packageFeatures.TryGetValue(package, out _features);
           CheckFeatures(package);
+        }
         System.Console.WriteLine(Resources.PackageActionIndentedDoneText);
       }
     }
@@ -594,6 +602,7 @@ namespace MySql.Installer.Console.Actions
 
       //process features first then pass it off to the sub class action to determine this operation needs
       _features = parts.Length >= 2 ? parts[1] : null;
+      _packageFeatures[package] = _features;
       TryToAddPackage(package, _features, extraData.Count > 0 ? extraData : null);
     }
 
