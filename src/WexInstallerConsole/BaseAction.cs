@@ -74,7 +74,7 @@ namespace WexInstallerConsole.Actions
 
                 validSwitches.Add(arg);
 
-                string[] parts = arg.Split('=');
+                string[] parts = arg.Split(new[] { '=' }, 2);
                 string key = parts[0].ToLower();
                 ActionSwitch argSwitch = FindSwitch(key);
                 if (argSwitch == null)

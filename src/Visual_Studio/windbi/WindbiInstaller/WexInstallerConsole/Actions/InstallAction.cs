@@ -50,6 +50,8 @@ namespace WexInstallerConsole.Actions
             foreach (Package package in PackageList)
             {
                 Console.WriteLine(package.NameWithVersion);
+                if (package.Controller == null)
+                    package.Initialize();
                 Console.WriteLine(package.Controller.Settings.GenerateHelpString());
                 Console.WriteLine("");
             }

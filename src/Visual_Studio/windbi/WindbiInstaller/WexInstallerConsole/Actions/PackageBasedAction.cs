@@ -82,7 +82,7 @@ namespace WexInstallerConsole.Actions
             if (args.Status != PackageStatus.Downloading || progressReported >= 100)
                 return;
 
-            while (args.Progress - progressReported > 5)
+            while (args.Progress - progressReported >= 5)
             {
                 Console.Write(".");
                 progressReported += 5;
@@ -151,7 +151,7 @@ namespace WexInstallerConsole.Actions
             if (progressReported >= 100)
                 return;
             
-            while (progress - progressReported > 5)
+            while (progress - progressReported >= 5)
             {
                 Console.Write(".");
                 progressReported += 5;
@@ -292,7 +292,7 @@ namespace WexInstallerConsole.Actions
         protected void SetPackageFeatureStates(Package p, bool prefixRequired, string featureString)
         {
             if (string.IsNullOrEmpty(featureString)) return;
-            string[] list = featureString.Split(new char[] { ';' });
+            string[] list = featureString.Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
             foreach (string item in list)
             {
                 string featureName = item;
