@@ -168,8 +168,7 @@ namespace MySql.Installer.Console
       var setConfig = false;
       foreach (var valueList in valueLists)
       {
-        ValueList copy = valueList;
-        var blockType = copy["type"].ToString().ToLower();
+        var blockType = valueList["type"].ToString().ToLower();
         switch (blockType)
         {
           case "main":
@@ -186,12 +185,12 @@ namespace MySql.Installer.Console
               result = ResultCode.BadCommandLine;
               return false;
             }
-            if (!SetConfig(package, copy))
+            if (!SetConfig(package, valueList))
               return false;
             setConfig = true;
             break;
           case "user":
-            if (!SetUser(package, copy))
+            if (!SetUser(package, valueList))
               return false;
             break;
         }

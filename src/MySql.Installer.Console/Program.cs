@@ -27,7 +27,7 @@ namespace MySql.Installer.Console
       if (procs.Count() > 1)
       {
         System.Console.WriteLine(Resources.ProgramAppAlreadyRunning);
-        return 2;
+        return (int)ResultCode.Error;
       }
       
       System.Console.WriteLine(Resources.ProgramInitStartLine);
@@ -36,7 +36,7 @@ namespace MySql.Installer.Console
 
       //examine commandline to determine commercial vs community
       if (!Initialize(commandLineArgs))
-        return 1;
+        return (int)ResultCode.BadCommandLine;
       System.Console.WriteLine(Resources.ProgramLicenseMode, InstallerConfiguration.License);
       System.Console.WriteLine();
 
@@ -53,7 +53,7 @@ namespace MySql.Installer.Console
 
       var action = GetAction(commandLineArgs.Count > 0 ? commandLineArgs[0] : "--status");
       if (action == null)
-        return 1;
+        return (int)ResultCode.BadCommandLine;
 
       if (commandLineArgs.Count > 0)
         commandLineArgs.RemoveAt(0);

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Data.Common;
 using MySql.Installer.Console.Enums;
 using MySql.Installer.Console.Properties;
 using MySql.Installer.Core.Controllers;

@@ -140,14 +140,14 @@ namespace MySql.Installer.Console.Actions
         System.Console.WriteLine(Resources.InstallActionOnlyGaFlagIgnoredInCustomSetup);
       }
 
-      List<Core.Package.Package> featurelist = ProductManager.GetPackageListForSetupType(type, InstallerConfiguration.Instance.InstallOnlyGaProducts);
-      if (featurelist == null)
+      List<Core.Package.Package> packages = ProductManager.GetPackageListForSetupType(type, InstallerConfiguration.Instance.InstallOnlyGaProducts);
+      if (packages == null)
       {
         System.Console.WriteLine(Resources.InstallActionUnableToDeterminePackageListError, type.Name);
         return false;
       }
 
-      foreach (Core.Package.Package p in featurelist.Where(CheckRequirement))
+      foreach (Core.Package.Package p in packages.Where(CheckRequirement))
       {
         PackageList.Add(p);
         QueuePackage(p, PackageAction.Install);
@@ -169,7 +169,7 @@ namespace MySql.Installer.Console.Actions
       return true;
     }
 
-    protected override void TryToAddPackage(Core.Package.Package package, string _featureString,
+    protected override void TryToAddPackage(Core.Package.Package package, string featureString,
                                             List<string> extraData)
     {
       package.Initialize();
@@ -184,7 +184,7 @@ namespace MySql.Installer.Console.Actions
         {
           if (package.Features == null || package.Features.Count == 0)
           {
-            CheckFeatures(package, _featureString);
+            CheckFeatures(package, featureString);
           }
         }
 

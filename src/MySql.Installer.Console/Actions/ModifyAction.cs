@@ -46,7 +46,7 @@ namespace MySql.Installer.Console.Actions
       ShowFeaturesIfNoChanges();
     }
 
-    protected override void TryToAddPackage(Package p, string features, List<string> valueLists)
+    protected override void TryToAddPackage(Package p, string features, List<string> extraData)
     {
       SetPackageFeatureStates(p, true, features);
       if (Result != Console.Enums.ResultCode.Success)

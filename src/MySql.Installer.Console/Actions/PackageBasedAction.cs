@@ -143,7 +143,7 @@ namespace MySql.Installer.Console.Actions
         System.Console.Write(Resources.PackageActionPressYToContinue);
 
         var readstring = System.Console.ReadLine();
-        return (readstring == "Y" || readstring == "y") ? true : false;
+        return readstring == "Y" || readstring == "y";
       }
     }
 
@@ -246,18 +246,18 @@ namespace MySql.Installer.Console.Actions
       var featureArray = _features.Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
       foreach (string item in featureArray)
       {
-        var o = item;
+        var featureName = item;
 
-        if (prefixRequired && !o.StartsWith("-") && !o.StartsWith("+"))
+        if (prefixRequired && !featureName.StartsWith("-") && !featureName.StartsWith("+"))
         {
           System.Console.WriteLine(Resources.PackageActionNoFeaturePrefixError, item);
           Result = ResultCode.BadCommandLine;
           return;
         }
 
-        var removeFeature = o[0] == '-';
-        if (o[0] == '-' || o[0] == '+')
-          o = item.Substring(1);
+        var removeFeature = featureName[0] == '-';
+        if (featureName[0] == '-' || featureName[0] == '+')
+          featureName = item.Substring(1);
 
         //if the package does not have any features, populate them now and set their states
         if (package.Features == null || package.Features.Count == 0)
@@ -276,10 +276,10 @@ namespace MySql.Installer.Console.Actions
           package.SetFeatureStates();
         }
 
-        var matchingFeatureList = package.GetFeatures(o, true);
+        var matchingFeatureList = package.GetFeatures(featureName, true);
         if (matchingFeatureList.Count == 0)
         {
-          System.Console.WriteLine(Resources.PackageActionNoMatchingFeaturesFound, package.NameWithVersion, o);
+          System.Console.WriteLine(Resources.PackageActionNoMatchingFeaturesFound, package.NameWithVersion, featureName);
           Result = ResultCode.BadCommandLine;
           return;
         }
@@ -296,8 +296,8 @@ namespace MySql.Installer.Console.Actions
     {
       if (string.IsNullOrEmpty(_features) || _features == "*")
       {
-        foreach (var v in package.Features)
-          v.ProposedInstalled = true;
+        foreach (var feature in package.Features)
+          feature.ProposedInstalled = true;
       }
       else
       {
@@ -348,7 +348,7 @@ namespace MySql.Installer.Console.Actions
 
       while (args.Progress - ProgressReported >= 5)
       {
-        System.Console.Write(".");
+        System.Console.Write(PERIOD);
         ProgressReported += 5;
       }
 
@@ -449,7 +449,7 @@ namespace MySql.Installer.Console.Actions
 
       while (progress - ProgressReported >= 5)
       {
-        System.Console.Write(".");
+        System.Console.Write(PERIOD);
         ProgressReported += 5;
       }
     }
@@ -465,7 +465,7 @@ namespace MySql.Installer.Console.Actions
       System.Console.Write(Resources.PackageActionDownloading, package.NameWithVersion);
     }
 
-    protected virtual void TryToAddPackage(Package package, string data1, List<string> extraData)
+    protected virtual void TryToAddPackage(Package package, string features, List<string> extraData)
     {
     }
 

@@ -43,7 +43,7 @@ namespace MySql.Installer.Console.Actions
         return true;
 
       System.Console.Write(string.Format(Resources.RemoveActionRemoveDataDirectory, packageNameWithVersion));
-      return ((System.Console.ReadLine() ?? string.Empty).Equals("y", StringComparison.InvariantCultureIgnoreCase)) ? true : false;
+      return (System.Console.ReadLine() ?? string.Empty).Equals("y", StringComparison.InvariantCultureIgnoreCase);
     }
 
     protected override void PrePackageSelection()
@@ -94,7 +94,7 @@ namespace MySql.Installer.Console.Actions
       PackageManager.Start();
     }
 
-    protected override void TryToAddPackage(Package package, string part1, List<string> extraData)
+    protected override void TryToAddPackage(Package package, string features, List<string> extraData)
     {
       PackageList.Add(package);
       QueuePackage(package, PackageAction.Remove);
@@ -113,7 +113,7 @@ namespace MySql.Installer.Console.Actions
       if (Arguments.Count != 1)
       {
         System.Console.WriteLine(Resources.RemoveActionBadNumberOfArguments);
-       Result = Enums.ResultCode.Error;
+        Result = Enums.ResultCode.Error;
         return;
       }
       Arguments.Remove("*");

@@ -80,15 +80,15 @@ namespace MySql.Installer.Console.Actions
 
     private void DownloadDone(object sender, EventArgs e)
     {
-      ManifestUpdater awsu = sender as ManifestUpdater;
-      if (awsu == null)
+      ManifestUpdater updater = sender as ManifestUpdater;
+      if (updater == null)
       {
         System.Console.WriteLine(Properties.Resources.UpdateActionProductCatalogDownloadFailed);
         return;
       }
-      if (awsu.Failed)
+      if (updater.Failed)
       {
-        System.Console.WriteLine(string.Format(Properties.Resources.UpdateActionProductCatalogDownloadFailedWithMessage, awsu.Message));
+        System.Console.WriteLine(string.Format(Properties.Resources.UpdateActionProductCatalogDownloadFailedWithMessage, updater.Message));
         return;
       }
 
@@ -97,14 +97,14 @@ namespace MySql.Installer.Console.Actions
 
     private void ConnectDone(object sender, EventArgs e)
     {
-      ManifestUpdater awsu = sender as ManifestUpdater;
-      if (awsu == null)
+      ManifestUpdater updater = sender as ManifestUpdater;
+      if (updater == null)
       {
         System.Console.WriteLine(Properties.Resources.UpdateActionRemoteHostConnectionFailed);
         return;
       }
       
-      System.Console.WriteLine(awsu.Failed ? Properties.Resources.UpdateActionRemoteHostConnectionFailed + " " + awsu.Message : Properties.Resources.UpdateActionRemoteHostConnected);
+      System.Console.WriteLine(updater.Failed ? Properties.Resources.UpdateActionRemoteHostConnectionFailed + " " + updater.Message : Properties.Resources.UpdateActionRemoteHostConnected);
     }
   }
 }

@@ -57,10 +57,10 @@ namespace MySql.Installer.Console.Actions
         upgradeTarget.Initialize();
 
         // Print a warning message if there are incompatible installed server packages.
-        var wbNewerSeriesMessage = package.GetIncompatibleInstalledServerPackagesAndWarningMessage(false, true, PackageList);
-        if (!string.IsNullOrEmpty(wbNewerSeriesMessage?.Item2))
+        var incompatiblePackageTuple = package.GetIncompatibleInstalledServerPackagesAndWarningMessage(false, true, PackageList);
+        if (!string.IsNullOrEmpty(incompatiblePackageTuple?.Item2))
         {
-          System.Console.WriteLine(wbNewerSeriesMessage.Item2);
+          System.Console.WriteLine(incompatiblePackageTuple.Item2);
           System.Console.WriteLine();
         }
 
