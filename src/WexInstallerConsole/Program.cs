@@ -21,7 +21,7 @@ namespace WexInstallerConsole
             if (processCount > 1)
             {
                 Console.WriteLine(Properties.Resources.AppAlreadyRunning);
-                return 2;
+                return (int)ResultCode.Error;
             }
             
             Console.WriteLine(Properties.Resources.InitStartLine);
@@ -29,7 +29,7 @@ namespace WexInstallerConsole
 
             var list = new List<string>(argsArray);
             if (!Initialize(list))
-                return 1;
+                return (int)ResultCode.BadCommandLine;
 
             Console.WriteLine(Properties.Resources.LicenseMode, InstallerConfiguration.License);
             Console.WriteLine();
@@ -43,7 +43,7 @@ namespace WexInstallerConsole
 
             BaseAction actionChoice = GetAction(list.Count > 0 ? list[0] : "status");
             if (actionChoice == null)
-                return 1;
+                return (int)ResultCode.BadCommandLine;
 
             if (list.Count > 0)
                 list.RemoveAt(0);
@@ -143,17 +143,17 @@ namespace WexInstallerConsole
             Console.Error.WriteLine(message);
         }
 
-        private static BaseAction GetAction(string arg1)
+        private static BaseAction GetAction(string actionName)
         {
             List<BaseAction> actions = BaseAction.GetAll();
-            var keyword = arg1.ToLower();
+            var keyword = actionName.ToLower();
             foreach (BaseAction action in actions)
             {
                 if (action.Keywords.Contains(keyword))
                     return action;
             }
 
-            Console.WriteLine(Properties.Resources.UnsupportedAction, arg1);
+            Console.WriteLine(Properties.Resources.UnsupportedAction, actionName);
             return null;
         }
     }

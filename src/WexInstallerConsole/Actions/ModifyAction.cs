@@ -84,7 +84,7 @@ namespace WexInstallerConsole.Actions
             }
         }
 
-        protected override void TryToAddPackage(Package p, string features, List<string> valueLists)
+        protected override void TryToAddPackage(Package p, string features, List<string> extraData)
         {
             SetPackageFeatureStates(p, true, features);
             if (Result != ResultCode.Success)

@@ -16,7 +16,7 @@ namespace WexInstallerConsole.Actions
         protected int progressReported;
         protected List<Package> PackageList = new List<Package>();
         protected PackageManager PackageManager = new PackageManager();
-        protected ManualResetEvent ev = new ManualResetEvent(false);
+        protected ManualResetEvent resetEvent = new ManualResetEvent(false);
         protected bool canSpecifyFeatures = true;
 
         public PackageBasedAction() 
@@ -66,10 +66,10 @@ namespace WexInstallerConsole.Actions
         protected virtual void Start()
         {
             DownloadIfNecessary();
-            ev.WaitOne();
-            ev.Reset();
+            resetEvent.WaitOne();
+            resetEvent.Reset();
             PackageManager.Start();
-            ev.WaitOne();
+            resetEvent.WaitOne();
         }
 
         protected void QueuePackage(Package p, PackageAction action)
@@ -104,7 +104,7 @@ namespace WexInstallerConsole.Actions
 
         protected virtual void QueueFinished(object sender, EventArgs e)
         {
-            ev.Set();
+            resetEvent.Set();
         }
 
         protected virtual void QueueStarted(object sender, EventArgs e)
@@ -143,7 +143,7 @@ namespace WexInstallerConsole.Actions
 
         void DownloadQueueFinished(object sender, EventArgs e)
         {
-            ev.Set();
+            resetEvent.Set();
         }
 
         void DownloadProgress(Package p, int progress)
@@ -208,7 +208,7 @@ namespace WexInstallerConsole.Actions
             TryToAddPackage(matchingPackage, parts.Length>=2 ? parts[1] : null, data.Count > 0 ? data : null);
         }
 
-        protected virtual void TryToAddPackage(Package p, string data1, List<string> extraData)
+        protected virtual void TryToAddPackage(Package p, string features, List<string> extraData)
         {
             // nothing by default
         }
@@ -302,7 +302,7 @@ namespace WexInstallerConsole.Actions
                     Result = ResultCode.BadCommandLine;
                     return;
                 }
-                bool install = featureName[0] == '-';
+                bool removeFeature = featureName[0] == '-';
                 if (featureName[0] == '-' || featureName[0] == '+')
                     featureName = item.Substring(1);
                 List<PackageFeature> features = p.GetFeatures(featureName, true);
@@ -314,7 +314,7 @@ namespace WexInstallerConsole.Actions
                 }
                 foreach (PackageFeature pf in features)
                 {
-                    pf.ProposedInstalled = !install;
+                    pf.ProposedInstalled = !removeFeature;
                 }
             }
         }

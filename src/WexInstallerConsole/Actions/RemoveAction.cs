@@ -37,7 +37,7 @@ namespace WexInstallerConsole.Actions
             Console.WriteLine("Starting product removal ...");
         }
 
-        protected override void TryToAddPackage(Package p, string part1, List<string> extraData)
+        protected override void TryToAddPackage(Package p, string features, List<string> extraData)
         {
             PackageList.Add(p);
             QueuePackage(p, PackageAction.Remove);

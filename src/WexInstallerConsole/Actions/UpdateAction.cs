@@ -8,7 +8,7 @@ namespace WexInstallerConsole.Actions
 {
     public class UpdateAction : BaseAction
     {
-        ManualResetEvent ev = new ManualResetEvent(false);
+        ManualResetEvent resetEvent = new ManualResetEvent(false);
 
         public UpdateAction()
         {
@@ -23,7 +23,7 @@ namespace WexInstallerConsole.Actions
             updater.DownloadDone += DownloadDone;
             updater.UpdateDone += UpdateDone;
             updater.UpdateAsync();
-            ev.WaitOne();
+            resetEvent.WaitOne();
             StringBuilder sb = new StringBuilder();
             foreach (Package p in ProductManager.InstalledPackages)
             {
@@ -45,7 +45,7 @@ namespace WexInstallerConsole.Actions
             Console.WriteLine("Update done");
             if (!(sender as ManifestUpdater).Failed)
                 InstallerConfiguration.Save();
-            ev.Set();
+            resetEvent.Set();
         }
 
         void DownloadDone(object sender, EventArgs e)
