@@ -223,14 +223,14 @@ namespace MySql.Installer.Console.Actions
     public virtual void ShowHelp()
     {
       var reader = new System.IO.StringReader(HelpMessage);
-      var lin = reader.ReadLine();
-      while (lin != null)
+      var line = reader.ReadLine();
+      while (line != null)
       {
-        if (lin.EndsWith("[C]"))
-          lin = InstallerConfiguration.License == LicenseType.Community ? null : lin.Substring(0, lin.Length - 3);
-        if (lin != null)
-          System.Console.WriteLine(lin);
-        lin = reader.ReadLine();
+        if (line.EndsWith("[C]"))
+          line = InstallerConfiguration.License == LicenseType.Community ? null : line.Substring(0, line.Length - 3);
+        if (line != null)
+          System.Console.WriteLine(line);
+        line = reader.ReadLine();
       }
     }
   }

@@ -51,9 +51,9 @@ namespace MySql.Installer.Console.Actions
       if (_all.IsPresent)
       {
         List<Package> packages = new List<Package>();
-        foreach (var package in ProductManager.ProductCategories.SelectMany(c => c.Products.SelectMany(p => p.Series)))
+        foreach (var series in ProductManager.ProductCategories.SelectMany(c => c.Products.SelectMany(p => p.Series)))
         {
-          packages.AddRange(package.Packages);
+          packages.AddRange(series.Packages);
         }
 
         System.Console.WriteLine(string.Format("MySQL Installer found {0} products.", packages.Count));
@@ -65,15 +65,14 @@ namespace MySql.Installer.Console.Actions
       else if (_name.IsPresent || _version.IsPresent || _architecture.IsPresent)
       {
         List<Package> list = new List<Package>();
-        foreach (var package in ProductManager.ProductCategories.SelectMany(c => c.Products.SelectMany(p => p.Series)))
+        foreach (var series in ProductManager.ProductCategories.SelectMany(c => c.Products.SelectMany(p => p.Series)))
         {
-          List<Package> filteredList = new List<Package>();
-          filteredList = package.Packages
-            .Where(package1 => package1.License == InstallerConfiguration.License)
+          List<Package> filteredList = series.Packages
+            .Where(package => package.License == InstallerConfiguration.License)
             .ToList();
           if (_name.Value != null)
           {
-            filteredList = filteredList.Where(package1 => package1.NameWithVersion.IndexOf(_name.Value, StringComparison.OrdinalIgnoreCase) >= 0).ToList();
+            filteredList = filteredList.Where(package => package.NameWithVersion.IndexOf(_name.Value, StringComparison.OrdinalIgnoreCase) >= 0).ToList();
           }
 
           if (_architecture.Value != null)
@@ -86,19 +85,19 @@ namespace MySql.Installer.Console.Actions
 
             if (packageArch == PackageArchitecture.Any)
             {
-              filteredList = filteredList.Where(package1 => package1.Architecture == PackageArchitecture.Any
-                                                         || package1.Architecture == PackageArchitecture.Neutral
-                                                         || package1.Architecture == PackageArchitecture.X86).ToList();
+              filteredList = filteredList.Where(package => package.Architecture == PackageArchitecture.Any
+                                                        || package.Architecture == PackageArchitecture.Neutral
+                                                        || package.Architecture == PackageArchitecture.X86).ToList();
             }
             else
             {
-              filteredList = filteredList.Where(package1 => package1.Architecture == packageArch).ToList();
+              filteredList = filteredList.Where(package => package.Architecture == packageArch).ToList();
             }
           }
 
           if (_version.Value != null)
           {
-            filteredList = filteredList.Where(package1 => package1.NameWithVersion.IndexOf(_version.Value, StringComparison.OrdinalIgnoreCase) >= 0).ToList();
+            filteredList = filteredList.Where(package => package.NameWithVersion.IndexOf(_version.Value, StringComparison.OrdinalIgnoreCase) >= 0).ToList();
           }
 
           list.AddRange(filteredList);
@@ -118,20 +117,20 @@ namespace MySql.Installer.Console.Actions
         {
           System.Console.WriteLine(Resources.ListActionListProducts);
           System.Console.WriteLine();
-          string str;
+          string pattern;
           while (true)
           {
             System.Console.Write(Resources.ListActionEnterSearchPattern);
-            str = System.Console.ReadLine();
-            if (str != null)
+            pattern = System.Console.ReadLine();
+            if (pattern != null)
             {
-              if (str.Equals("quit", StringComparison.InvariantCultureIgnoreCase))
+              if (pattern.Equals("quit", StringComparison.InvariantCultureIgnoreCase))
               {
                 break;
               }
 
-              List<Package> list = FindMatches(str, _version.Value, _architecture.Value);
-              System.Console.WriteLine(Resources.ListActionFoundProductsMatching, list.Count, str);
+              List<Package> list = FindMatches(pattern, _version.Value, _architecture.Value);
+              System.Console.WriteLine(Resources.ListActionFoundProductsMatching, list.Count, pattern);
               foreach (Package package in list)
               {
                 System.Console.WriteLine(string.Format("{0} License={1} Architecture={2}", package.NameWithVersion, package.License, package.Architecture));
@@ -158,9 +157,9 @@ namespace MySql.Installer.Console.Actions
     private List<Package> FindMatches(string pattern, string version, string architecture)
     {
       List<Package> list = new List<Package>();
-      foreach (var package in ProductManager.ProductCategories.SelectMany(c => c.Products.SelectMany(p => p.Series)))
+      foreach (var series in ProductManager.ProductCategories.SelectMany(c => c.Products.SelectMany(p => p.Series)))
       {
-        list.AddRange(package.Packages.Where(pack => pack.License == InstallerConfiguration.License && pack.NameWithVersion.IndexOf(pattern, StringComparison.OrdinalIgnoreCase) >= 0));
+        list.AddRange(series.Packages.Where(pack => pack.License == InstallerConfiguration.License && pack.NameWithVersion.IndexOf(pattern, StringComparison.OrdinalIgnoreCase) >= 0));
       }
 
       return list;

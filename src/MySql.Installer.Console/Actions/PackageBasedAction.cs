@@ -362,10 +362,10 @@ namespace MySql.Installer.Console.Actions
 
       if (ex != null)
       {
-        var ins = ex as InstallerException;
+        var installerException = ex as InstallerException;
 
-        if (ins != null &&
-            ins.InstallerErrorCode == Core.Enums.InstallerError.NoError && (downloadItem.RetryCount < 3 || _downloadManager.MaxActiveDownloads > 1))
+        if (installerException != null &&
+            installerException.InstallerErrorCode == Core.Enums.InstallerError.NoError && (downloadItem.RetryCount < 3 || _downloadManager.MaxActiveDownloads > 1))
         {
           _downloadManager.Queue(package);
           if (_downloadManager.NumQueued == 0)
